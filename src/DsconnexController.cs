@@ -31,9 +31,9 @@ namespace Dranetia.DigitalSentry
 			_deviceCreateDictionary = new Dictionary<string, CreatePendingContractContainer<DSConneXContract>>();
 			DeviceConfiguration = new Infinias.EAC.RuleAction.WebServerPlugin.Configuration(this, "Dranetia.DS.Config.Xml");	
 			Name = "Dranetia DS/DVX";
+			RegisterLibraryLoader("Integral.Client.Sources.dll", LoadLibrary);
 			_cameras = new Cameras();
 			CreateUIPath = "/Dranetia/DigitalSentry/Dsconnex/Create/Page";
-			RegisterLibraryLoader("Integral.Client.Sources.dll", LoadLibrary);
 		}
 		
 		public DsconnexController(DsconnexController controller) : base(controller)
