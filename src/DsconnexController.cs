@@ -156,7 +156,7 @@ namespace Dranetia.DigitalSentry
 					if(lPreExisting)
 						DeviceContainer.Devices.Remove(lDevice);
 					else
-						lDevice.Id = Guid.NewGuid().ToString();
+						lDevice.Id = lDeviceId;
 					
 					DeviceContainer.Devices.Add(lDevice);	
 				

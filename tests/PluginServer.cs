@@ -18,9 +18,12 @@ namespace Dranetia.DigitalSentry.Tests
 		public const string Base = "/Dranetia/DigitalSentry/Dsconnex";
 		public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
 		readonly Router _router;
+		readonly string _dataFolder, _inventory;
 
 		public PluginServer(string dataFolder, string inventory)
 		{
+			_dataFolder = dataFolder;
+			_inventory = inventory;
 			Environment.SetEnvironmentVariable("RULEACTION_DATA", dataFolder);
 			Environment.SetEnvironmentVariable("DVR_INVENTORY", inventory);
 			// The plug-in's Dranetia.DS.Config.Xml names the DVR SDK from the repository's root, where the README starts the server.
@@ -35,6 +38,12 @@ namespace Dranetia.DigitalSentry.Tests
 			Directory.CreateDirectory(lFolder);
 			File.WriteAllLines(Path.Combine(lFolder, "inventory.txt"), inventory);
 			return new PluginServer(lFolder, Path.Combine(lFolder, "inventory.txt"));
+		}
+
+		/// <summary>A new server on the same data folder and inventory.</summary>
+		public PluginServer Restart()
+		{
+			return new PluginServer(_dataFolder, _inventory);
 		}
 
 		public string Send(string method, string path, string query = "", string form = "")
