@@ -373,7 +373,7 @@ namespace Dranetia.DigitalSentry
       }
 
       [FixedArgument(3, "Recording=true")]
-      [UnrealizedArgument(4, "Camera Name", "cameraNames", true, true, "The name of the camera(s) you wish to enable recording",
+      [UnrealizedArgument(4, "Camera Name", "cameraIds", true, true, "The name of the camera(s) you wish to enable recording",
                         "/devices/cameras/names/values?deviceId={DeviceInstance}&start=0&pagesize=100&format=json")]
       [FixedArgument(4, "Recording=false")]
       [RadlMethod(4, "Stop Recording on one or more cameras")]
