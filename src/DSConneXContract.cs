@@ -17,7 +17,7 @@ namespace Dranetia.DigitalSentry
 				{
 					finalString += " " + item;
 				}
-				return finalString.TrimStart(' ').TrimEnd(' ');
+				return Regex.Replace(finalString, " {2,}", " ").TrimStart(' ').TrimEnd(' ');
 			}
 			catch
 			{
