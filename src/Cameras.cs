@@ -186,10 +186,9 @@ namespace Dranetia.DigitalSentry
 
             foreach (string camera in data.CameraNames)
             {
-                // A requested name matches the first recorder camera whose name is a prefix of it,
-                // so "Lobby PTZ:2" selects the camera named "Lobby". Recorder order decides which
-                // camera wins when one camera's name is a prefix of another's.
-                ICamera foundCamera = recorder.Cameras.FirstOrDefault(t => camera.Length >= t.Name.Length && t.Name == camera.Substring(0, t.Name.ToString().Length) );
+                // A requested name matches the recorder camera of that name, or its " PTZ:n" form,
+                // so "Lobby PTZ:2" selects the camera named "Lobby" and "Lobby East" does not.
+                ICamera foundCamera = recorder.Cameras.FirstOrDefault(t => camera == t.Name || camera.StartsWith(t.Name + " PTZ:"));
 
                 if (foundCamera != null)
                 {
@@ -216,9 +215,9 @@ namespace Dranetia.DigitalSentry
             // appears twice in recordInfo.Cameras.
             foreach (string camera in data.CameraIds)
             {
-                // Ids match the same way by prefix, so "3:2" selects camera number 3 and calls
-                // preset 2. Camera 3 also takes "31" when 3 comes first in the recorder's list.
-                ICamera foundCamera = recorder.Cameras.FirstOrDefault(t => camera.Length >= t.Number.ToString().Length && t.Number.ToString() == camera.Substring(0, t.Number.ToString().Length));
+                // Ids match the same way, so "3:2" selects camera number 3 and calls preset 2, and
+                // "31" does not select camera 3.
+                ICamera foundCamera = recorder.Cameras.FirstOrDefault(t => camera == t.Number.ToString() || camera.StartsWith(t.Number + ":"));
 
                 if (foundCamera != null)
                 {

@@ -55,6 +55,10 @@ namespace Dranetia.DigitalSentry.Tests
 			var lUnknown = Put(lServer, "Recording=true&deviceId=7F00000C&cameraNames=Garage");
 			Assert.False((bool)lUnknown["Success"]);
 			Assert.Equal("Found no valid Cameras from the provided camera list", (string)lUnknown["ErrorMessage"]);
+
+			// A camera whose name or number only begins with a listed camera's is not that camera.
+			Assert.False((bool)Put(lServer, "Recording=true&deviceId=7F00000C&cameraNames=Lobby East")["Success"]);
+			Assert.False((bool)Put(lServer, "Recording=true&deviceId=7F00000C&cameraIds=31")["Success"]);
 		}
 
 		[Fact]
