@@ -60,13 +60,11 @@ namespace Dranetia.DigitalSentry
             // Finds or Creates a System
             if (!FindServer(device, input, out system, out recorder, out _errorMessage))
             {
-                // On failure the names from the previous successful call are returned unchanged,
-                // and ErrorMessage holds the reason through the out argument.
-                return _cameraNames;
+                // On failure no names are returned, and ErrorMessage holds the reason through the
+                // out argument.
+                return new List<NameValuePair>();
             }
 
-            // The list is cleared only after a server is found, so a failed lookup keeps the last
-            // good result.
             _cameraNames.Clear();
 
             string cameraName;
@@ -297,8 +295,7 @@ namespace Dranetia.DigitalSentry
                 return new CamerasReturnData(false, Guid.Empty, errorMsg).ToString(format);
             }
 
-            // The request has already been tracked in _cameras under its Guid by this point, even
-            // when the recorder reports a nonzero code.
+            // A nonzero code from the recorder fails the request and drops it from _cameras again.
             if (ret != 0)
             {
                 errorMsg = String.Format("StartRecording Error on Server {0}:{1}: {2}.  Disconnecting and Reconnecting",
@@ -306,13 +303,14 @@ namespace Dranetia.DigitalSentry
 
                 _logger.Error(errorMsg);
 
+                _cameras.RemoveAll(t => t.Guid == guid);
                 guid = Guid.Empty;
 
                 // Problem recording, get rid of old systems and flag reconnection
                 Disconnect(null);
             }
 
-            return new CamerasReturnData(true, guid, errorMsg).ToString(format);
+            return new CamerasReturnData(ret == 0, guid, errorMsg).ToString(format);
         }
 
         /// <summary>
@@ -474,8 +472,7 @@ namespace Dranetia.DigitalSentry
                 return false;
             }
 
-            // When the system is not Connected or lists no recorders, recorder stays null and the
-            // method still returns true.
+            // A system that is not Connected or lists no recorders is a failed connection.
             if ((system.ConnectionStatus == ConnectionState.Connected) && (system.Recorders.Count > 0))
             {
                 recorder = system.Recorders.FindByIPAddress(data.DeviceId.ToIPAddress());
@@ -492,6 +489,13 @@ namespace Dranetia.DigitalSentry
 
                     return false;
                 }
+            }
+            else
+            {
+                system = null;
+                errorMsg = String.Format("Error: Server {0}:{1} is not connected or lists no recorders", data.DeviceId.ToIPAddress(), data.Port);
+
+                return false;
             }
             
             return true;

@@ -38,12 +38,17 @@ namespace Dranetia.DigitalSentry.Tests
 		[Fact]
 		public void ConfigurationListsTheDvrsCamerasWithPtzPresets()
 		{
-			var lServer = PluginServer.Start("127.0.0.8|18772|1:Lobby|2:Yard*");
+			var lServer = PluginServer.Start("127.0.0.8|18772|1:Lobby|2:Yard*", "127.0.0.14|18772|1:Gate");
 			lServer.AddDvr("127.0.0.8");
+			lServer.AddDvr("127.0.0.14");
+			System.IO.File.WriteAllLines(System.Environment.GetEnvironmentVariable("DVR_INVENTORY"), new[] { "127.0.0.8|18772|1:Lobby|2:Yard*" });
 
 			var lValues = JObject.Parse(lServer.Send("GET", Base + "/Instances/Configuration", "deviceid=7F000008"))["Values"];
 			Assert.Equal(new[] { "1", "2:1", "2:2", "2:3", "2:4" }, lValues.Select(v => (string)v["Value"]));
 			Assert.Equal("Yard PTZ:4", (string)lValues[4]["Name"]);
+
+			// A DVR that no longer answers is not given the cameras of the DVR read before it.
+			Assert.Empty(JObject.Parse(lServer.Send("GET", Base + "/Instances/Configuration", "deviceid=7F00000E"))["Values"]);
 		}
 	}
 }
