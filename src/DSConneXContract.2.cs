@@ -110,14 +110,13 @@ namespace Dranetia.DigitalSentry
             }
 
             uint x;
-            // uint.TryParse rejects empty text, signs, non-digits and values above uint.MaxValue.
-            // Any other number, such as "18772", passes.
-            if (!uint.TryParse(Port, out x))
+            // uint.TryParse rejects empty text, signs and non-digits; a port must be 1 to 65535.
+            if (!uint.TryParse(Port, out x) || x == 0 || x > 65535)
             {
                 PortIsError = true;
             }
 
-            var ipv4Regex = new Regex(@"\b(?:(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){3}(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\b");
+            var ipv4Regex = new Regex(@"^(?:(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){3}(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)$");
             // Null was already flagged above, so only non-null text is matched here. An empty
             // string fails the pattern and sets the same flag and message again.
             if (IPAddress != null && !ipv4Regex.IsMatch(IPAddress))

@@ -103,7 +103,7 @@ namespace Dranetia.DigitalSentry
 			CameraNames = new List<string>();
 			CameraIds = new List<string>();
 		}
-		public CamerasFormData(string deviceId, int port, string user, string passwd)
+		public CamerasFormData(string deviceId, int port, string user, string passwd) : this()
 		{
 			DeviceId = deviceId;
 			Port = port;
