@@ -1,147 +1,133 @@
-using System;
-using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Infinias.EAC.RuleAction.Discovery;
 
 namespace Dranetia.DigitalSentry
 {
-	public static class DSConneXExtensions
-	{
-		public static string SpaceIt(this string s)
-		{
-			try
-			{
-				String[] array = Regex.Split(s, "([A-Z]+[a-z0-9]+)", RegexOptions.Compiled);
-				var finalString = string.Empty;
-				foreach (String item in array)
-				{
-					finalString += " " + item;
-				}
-				return Regex.Replace(finalString, " {2,}", " ").TrimStart(' ').TrimEnd(' ');
-			}
-			catch
-			{
-				return s;
-			}
-		}
-	}
-	
-	public class DSConneXCreatingContract : CustomConfigurationBase<DSConneXCreatingContract, DranetiaDSDevice>
-	{
-		public DSConneXCreatingContract() : this(RenderMode.Create) { }
-		public DSConneXCreatingContract(RenderMode mode) : base (mode)
-		{
-			DefaultHtmlPage = "DSConneXCreatingPage.st";
-			ProgressInt = 0;
-		}
 
-		public string DeviceId { get; set; }
-		public string Progress { get; set; }
-		public string ProgressDisplay
-		{
-			get
-			{
-				switch(ProgressInt % 8)
-				{
-					case 0:
-					case 4:
-						return "|";
-					case 1:
-					case 5:
-						return "/";
-					case 2:
-					case 6:
-						return "-";
-					case 3:
-					case 7:
-						return "\\";
-				}
-				return string.Empty;
-			}
-		}
-		
-		private int ProgressInt
-		{
-			get
-			{
-				return Convert.ToInt32(Progress);
-			}
-			set
-			{
-				Progress = value.ToString();
-			}
-		}
-		
-		public void IncrementProgress()
-		{
-			ProgressInt += 1;
-		}
-		
-		public int GetProgress()
-		{
-			return ProgressInt;
-		}
-		
-		public override bool Validate()
-		{
-			return true;
-		}
-		
-	}
-	public class DigitalSentryCredentials : BaseCredentials
-	{
-		public DigitalSentryCredentials() { Port = 18772; }
-		public DigitalSentryCredentials(string user, string pass) : base(user,pass) { Port = 18772; }
+    public class DSConneXContract : CustomConfigurationBase<DSConneXContract, DranetiaDSDevice>
+    {
+        /// <summary>
+        /// The cast picks the device overload, so a new form gets the defaults in write mode.
+        /// </summary>
+        public DSConneXContract() : this((DeviceInstance<DranetiaDSDevice>)null)
+        {
+        }
 
-		public string DeviceId { get; set; }
-		public int Port { get; set; }
-	}
-	public class CamerasFormData : DigitalSentryCredentials
-	{
-		public CamerasFormData()
-		{
-			CameraNames = new List<string>();
-			CameraIds = new List<string>();
-		}
-		public CamerasFormData(string deviceId, int port, string user, string passwd) : this()
-		{
-			DeviceId = deviceId;
-			Port = port;
-			Username = user;
-			Password = passwd;
-		}
-		
-		public List<string> CameraNames { get; set; }
-		public List<string> CameraIds { get; set; }
-		public bool Recording { get; set; }
-		public bool Alarmed { get; set; }
-		public int Duration { get; set; }
-		public string Overlay { get; set; }
-		public int PreAlarm { get; set; }
-		public int PostAlarm { get; set; }
-		public int Delay { get; set; }
-		public string Speed { get; set; }
-		
-	}
+        public DSConneXContract(RenderMode mode) : this(null, mode)
+        {
+        }
 
-	public class CamerasReturnData : SerializableContract<CamerasReturnData>
-	{
-      public CamerasReturnData() {}
-		public CamerasReturnData(bool success, Guid guid, string errorMsg)
-		{
-			Success = success;
-			Guid = guid;
-			ErrorMessage = errorMsg;
-		}
-		public bool Success {get;set;}
-		public string ErrorMessage {get;set;}
-		public Guid Guid {get;set;}
+        public DSConneXContract(DeviceInstance<DranetiaDSDevice> device) : this(device, RenderMode.write)
+        {
+        }
 
-		public static implicit operator string(CamerasReturnData c)
-		{
-			return c.ToString();
-		}
-	}
-	
+        public DSConneXContract(DeviceInstance<DranetiaDSDevice> device, RenderMode mode)
+            : base(mode)
+        {
+            DefaultHtmlPage = "DSConneXConfig.st";
 
+            if (device == null)
+            {
+                Id = "";
+                IPAddress = "";
+                Port = "18772";
+                Username = "admin";
+                Password = "admin";
+            }
+            else
+            {
+                // Id starts blank even when the fields are filled from a device.
+                Id = "";
+                IPAddress = device.IPAddress;
+                Port = device.Port.ToString();
+                Username = device.GetCredentials().Username;
+                Password = device.GetCredentials().Password;
+            }
+        }
+        public override void CopyFrom(DranetiaDSDevice device)
+        {
+            base.CopyFrom(device);
+            IPAddress = device.IPAddress;
+            Port = device.Port.ToString();
+            // Set after base.CopyFrom so this form's page holds whatever the base call assigns.
+            DefaultHtmlPage = "DSConneXConfig.st";
+        }
+
+        public string IPAddress
+        {
+            get;
+            set;
+        }
+
+        public string Port
+        {
+            get;
+            set;
+        }
+
+        public bool IPAddressIsError
+        {
+            get;
+            set;
+        }
+
+        public bool PortIsError
+        {
+            get;
+            set;
+        }
+
+        public bool UsernameIsError
+        {
+            get;
+            set;
+        }
+
+        public bool PasswordIsError
+        {
+            get;
+            set;
+        }
+
+        public override bool Validate()
+        {
+            ErrorText = "";
+
+            if (string.IsNullOrEmpty(IPAddress))
+            {
+                IPAddressIsError = true;
+                ErrorText = "A valid IP Address must be provided.";
+            }
+
+            if (string.IsNullOrEmpty(Username))
+            {
+                UsernameIsError = true;
+            }
+
+            if (string.IsNullOrEmpty(Password))
+            {
+                PasswordIsError = true;
+            }
+
+            uint x;
+            // uint.TryParse rejects empty text, signs and non-digits; a port must be 1 to 65535.
+            if (!uint.TryParse(Port, out x) || x == 0 || x > 65535)
+            {
+                PortIsError = true;
+            }
+
+            var ipv4Regex = new Regex(@"^(?:(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){3}(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)$");
+            // Null was already flagged above, so only non-null text is matched here. An empty
+            // string fails the pattern and sets the same flag and message again.
+            if (IPAddress != null && !ipv4Regex.IsMatch(IPAddress))
+            {
+                IPAddressIsError = true;
+                ErrorText = "A valid IP Address must be provided.";
+            }
+
+            // All four flags decide the result, but only the address check writes ErrorText. A bad
+            // port or login alone returns false with ErrorText left empty.
+            return !IPAddressIsError && !UsernameIsError && !PasswordIsError && !PortIsError;
+        }
+    }
 }
