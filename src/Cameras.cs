@@ -73,9 +73,6 @@ namespace Dranetia.DigitalSentry
             {
                 if (camera.PTZControl != null)
                 {
-                    cameraName = string.Empty;
-                    cameraId = string.Empty;
-
                     // Each PTZ camera is expanded into presets 1 to 4. Camera "Lobby" number 3
                     // yields "Lobby PTZ:1".."Lobby PTZ:4" with ids "3:1".."3:4", the forms
                     // StartRecording and CameraNameWithPTZ parse back.
@@ -106,8 +103,6 @@ namespace Dranetia.DigitalSentry
         /// <returns></returns>
         public string GetCamerasNamesValues(DranetiaDSDevice device, CamerasFormData input, string format)
         {
-            List<NameValuePair> namevalues = new List<NameValuePair>();
-
             IDVRSystem system;
             IRecorder recorder;
             String errorMsg = String.Empty;
@@ -117,7 +112,7 @@ namespace Dranetia.DigitalSentry
                 return new CamerasReturnData(false, Guid.Empty, errorMsg).ToString(format);
             }
 
-            List<NameValuePair> rights = new List<NameValuePair>();
+            List<NameValuePair> namevalues = new List<NameValuePair>();
 
             string cameraName;
             string cameraId;
@@ -126,9 +121,6 @@ namespace Dranetia.DigitalSentry
             {
                 if (camera.PTZControl != null)
                 {
-                    cameraName = string.Empty;
-                    cameraId = string.Empty;
-
                     // This uses the same four-preset expansion as GetCameraNames, so both listings
                     // produce identical ids.
                     for (int i = 1; i <= 4; i++)
@@ -136,23 +128,18 @@ namespace Dranetia.DigitalSentry
                         cameraName = String.Format("{0} PTZ:{1}", camera.Name, i);
                         cameraId = String.Format("{0}:{1}", camera.Number, i);
 
-                        rights.Add(new NameValuePair(cameraName, cameraId));
+                        namevalues.Add(new NameValuePair(cameraName, cameraId));
                     }
                 }
                 else
                 {
-                    rights.Add(new NameValuePair(camera.Name, camera.Number.ToString()));
+                    namevalues.Add(new NameValuePair(camera.Name, camera.Number.ToString()));
                 }
             }
 
 
-            namevalues = null;
-            namevalues = rights;
-
-            String error = String.Empty;
-
             // Success is sent with an empty error string.
-            return _serializer.Serialize(new RealizedArgumentValues<NameValuePair>(namevalues, error), format);
+            return _serializer.Serialize(new RealizedArgumentValues<NameValuePair>(namevalues, String.Empty), format);
         }
 
         /// <summary>
@@ -239,7 +226,7 @@ namespace Dranetia.DigitalSentry
             // reject a camera.
             if (validCameras.Count == 0)
             {
-                errorMsg = string.Format("Found no valid Cameras from the provided camera list");
+                errorMsg = "Found no valid Cameras from the provided camera list";
                 _logger.Error(errorMsg);
                 return new CamerasReturnData(false, Guid.Empty, errorMsg).ToString(format);
             }
@@ -547,8 +534,6 @@ namespace Dranetia.DigitalSentry
             {
                 _cameras.Remove(cams);
             }
-
-            removeList.Clear();
         }
         #endregion
 

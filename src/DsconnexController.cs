@@ -123,9 +123,8 @@ namespace Dranetia.DigitalSentry
 			var lDeviceId = lContainer.DeviceContract.IPAddress.ToDeviceId();
 			try
 			{
-				DranetiaDSDevice lDevice = null;
 				bool lPreExisting = true;
-				lDevice = GetDeviceFromId(lContainer.DeviceContract.Id);
+				DranetiaDSDevice lDevice = GetDeviceFromId(lContainer.DeviceContract.Id);
 				if (lDevice == null)
 				{
 					lPreExisting = false;
@@ -147,11 +146,10 @@ namespace Dranetia.DigitalSentry
 				data.Username = lContainer.DeviceContract.Username;
 				data.Password = lContainer.DeviceContract.Password;
 				
-				var l = new List<NameValuePair>();
-				l = cams.GetCameraNames(lDevice, data);
-				if(l.Count > 0)
+				var lCameraNames = cams.GetCameraNames(lDevice, data);
+				if(lCameraNames.Count > 0)
 				{
-					var config = new IOConfiguration(l);
+					var config = new IOConfiguration(lCameraNames);
 					lDevice.DeviceConfiguration = new DeviceConfiguration(null, config, _configPageUri);	
 					if(lPreExisting)
 						DeviceContainer.Devices.Remove(lDevice);
@@ -331,7 +329,6 @@ namespace Dranetia.DigitalSentry
       [RadlMethod(1, "Get a list of the device's input names and output names, along with their respective Ids")]
       public string GetDsconnexInstancesConfiguration()
       {
-			var format = Request.QueryString["format"].Value;
 			var creds = GetCredentials(Request);
 			if(string.IsNullOrEmpty(creds.Username))
 				creds.Username = "admin";
