@@ -186,8 +186,8 @@ namespace Dranetia.DigitalSentry
                         // The preset is whatever follows the first ':', so "Lobby PTZ:2" calls
                         // preset 2. An entry without ':' throws here; that is caught and logged
                         // below, and the camera stays in validCameras and still records.
-                        int number = Convert.ToInt32(camera.Split(new char[] { ':' })[1]);
-                        render.PTZControl.PresetCall(number);
+                        int preset = Convert.ToInt32(camera.Split(new char[] { ':' })[1]);
+                        render.PTZControl.PresetCall(preset);
                     }
                     catch(Exception x)
                     {
@@ -212,8 +212,8 @@ namespace Dranetia.DigitalSentry
                     {
                         IStreamRenderInfo render = foundCamera.Render(null);
 
-                        int number = Convert.ToInt32(camera.Split(new char[] { ':' })[1]);
-                        render.PTZControl.PresetCall(number);
+                        int preset = Convert.ToInt32(camera.Split(new char[] { ':' })[1]);
+                        render.PTZControl.PresetCall(preset);
                     }
                     catch (Exception x)
                     {

@@ -109,9 +109,9 @@ namespace Dranetia.DigitalSentry
                 PasswordIsError = true;
             }
 
-            uint x;
+            uint portNumber;
             // uint.TryParse rejects empty text, signs and non-digits; a port must be 1 to 65535.
-            if (!uint.TryParse(Port, out x) || x == 0 || x > 65535)
+            if (!uint.TryParse(Port, out portNumber) || portNumber == 0 || portNumber > 65535)
             {
                 PortIsError = true;
             }

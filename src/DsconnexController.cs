@@ -253,15 +253,15 @@ namespace Dranetia.DigitalSentry
 				if (contract.Validate())
 				{
 					var id = contract.IPAddress.ToDeviceId();
-					var m = new CreatePendingContract(RenderMode.Create);
-					m.PendingDeviceId = id;
-					m.RefreshRate = 5000;
-					m.ProgressMessage = string.Format("Connecting to {0}.  Please wait...", contract.IPAddress);
-					m.ProgressMethod = _progressPageUri;
-					m.BackgroundColor = "#CCCCCC";
+					var lPendingContract = new CreatePendingContract(RenderMode.Create);
+					lPendingContract.PendingDeviceId = id;
+					lPendingContract.RefreshRate = 5000;
+					lPendingContract.ProgressMessage = string.Format("Connecting to {0}.  Please wait...", contract.IPAddress);
+					lPendingContract.ProgressMethod = _progressPageUri;
+					lPendingContract.BackgroundColor = "#CCCCCC";
 					try
 					{
-						m.Watermark = m.ImageToBase64(this, "configWatermark.png", "png", "css");
+						lPendingContract.Watermark = lPendingContract.ImageToBase64(this, "configWatermark.png", "png", "css");
 					}
 					catch{}
 
@@ -270,7 +270,7 @@ namespace Dranetia.DigitalSentry
 					CreatePendingContractContainer<DSConneXContract> lContainer = new CreatePendingContractContainer<DSConneXContract>()
 					{
 						DeviceContract = contract,
-						PendingContract = m,
+						PendingContract = lPendingContract,
 						Thread = thread
 					};
 					thread.Start(lContainer);
@@ -281,14 +281,14 @@ namespace Dranetia.DigitalSentry
 					}
 					catch
 					{
-						var lContainer2 = _deviceCreateDictionary[id];
-						lContainer2.Thread.Abort();
+						var lPreviousContainer = _deviceCreateDictionary[id];
+						lPreviousContainer.Thread.Abort();
 						Thread.Sleep(1000);
 						_deviceCreateDictionary.Remove(id);
 						_deviceCreateDictionary.Add(id,lContainer);
 					}
 					
-					return m.RenderPage(GetDeviceFromId(contract.Id) == null ? RenderMode.Create : RenderMode.Modify);
+					return lPendingContract.RenderPage(GetDeviceFromId(contract.Id) == null ? RenderMode.Create : RenderMode.Modify);
 				}
 				Logfile.DebugFormat("Validation failed on device {0}: {1}", contract.IPAddress, contract.ErrorText);
 				return contract.RenderPage();
